@@ -216,9 +216,6 @@ namespace RCAddInSmallCleanCS
             {
                 Drawing drawing = document.Drawings[index];
                 System.Collections.ArrayList shapeCleanList = new System.Collections.ArrayList();
-                // This count is not used by the walk below; the loop stops when GetNextShape
-                // returns null.
-                int shapeCount = drawing.Shapes.Count;
                 Shape shape = null;
                 // Each shape is handed back to GetNextShape to get the one after it, so removing
                 // shapes inside this walk could break the chain; matches are only collected here
