@@ -152,8 +152,7 @@ namespace RCAddInSmallCleanCS
         {
             Document document = ActiveDocument;
             Command command = sender as Command;
-            int parameterID = e.ParameterID;
-            DoubleParameterItem parameterItem = command.GetParameterItemByID(parameterID) as DoubleParameterItem;
+            DoubleParameterItem parameterItem = command.GetParameterItemByID(e.ParameterID) as DoubleParameterItem;
 
             // 参数值为空时不做处理。
             if (parameterItem.IsEmpty)
@@ -319,8 +318,7 @@ namespace RCAddInSmallCleanCS
                 {
                     try
                     {
-                        System.Reflection.Assembly assembly = System.Reflection.Assembly.LoadFrom(assemblyPath);
-                        return assembly;
+                        return System.Reflection.Assembly.LoadFrom(assemblyPath);
                     }
                     catch
                     {
